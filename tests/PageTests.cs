@@ -29,8 +29,7 @@ public sealed class PageTests
     [Fact]
     public async Task Start_ChecksThenInstalls_HoldsTheListToItsHeight_AndReportsAPageWithoutIt()
     {
-        PluginTests.NewGame("MaxHeight = 0");
-        await using Host host = await Host.Start(Path.GetDirectoryName(BepInEx.Paths.BepInExRootPath)!, isToolkitInstalled: false);
+        await using Host host = await Host.Start(PluginTests.NewGame("MaxHeight = 0"), isToolkitInstalled: false);
 
         RunUntil(host, () => PluginTests.ReadLog().Contains("page script sent to CoreUI1 (install 1): the events list is held to its height"));
         Assert.Contains("the page script is not in CoreUI1", PluginTests.ReadLog());
@@ -43,8 +42,7 @@ public sealed class PageTests
     [Fact]
     public async Task ImportantEvents_MoveUpUnderEachFlag_AndBackToTheGamesOrder()
     {
-        PluginTests.NewGame();
-        await using Host host = await Host.Start(Path.GetDirectoryName(BepInEx.Paths.BepInExRootPath)!, isToolkitInstalled: true);
+        await using Host host = await Host.Start(PluginTests.NewGame(), isToolkitInstalled: true);
 
         await ShowsAfter(host, null, EventRows, "营地失火,尸潮来袭,医治伤员,护送幸存者,搜寻物资,修补围墙,清理仓库");
         await ShowsAfter(host, "CountdownSoonestFirst = false", EventRows, "营地失火,尸潮来袭,护送幸存者,医治伤员,搜寻物资,修补围墙,清理仓库");
