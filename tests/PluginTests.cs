@@ -25,8 +25,9 @@ public sealed class PluginTests
     }
 
     /// <summary>Writes lines under [EventList] as the plugin's whole .cfg file.</summary>
-    internal static void WriteConfig(string lines) =>
-        File.WriteAllText(Path.Combine(Paths.ConfigPath, "com.dev.survivallog.eventlist.cfg"), "[EventList]\n" + lines + "\n");
+    internal static void WriteConfig(string lines) => File.WriteAllText(ConfigFilePath, "[EventList]\n" + lines + "\n");
+
+    private static string ConfigFilePath => Path.Combine(Paths.ConfigPath, "com.dev.survivallog.eventlist.cfg");
 
     internal static string ReadLog() => File.ReadAllText(Path.Combine(Paths.BepInExRootPath, "event-list.log"));
 
@@ -46,7 +47,7 @@ public sealed class PluginTests
 
         Plugin plugin = Load(isToolkitInstalled: false);
 
-        string config = File.ReadAllText(Path.Combine(Paths.ConfigPath, "com.dev.survivallog.eventlist.cfg"));
+        string config = File.ReadAllText(ConfigFilePath);
         Assert.StartsWith("[EventList]", config);
         foreach (string setting in new[] { "Enabled = true", "MaxHeight = 136", "ImportantOnTop = true", "CountdownOnTop = true", "CountdownSoonestFirst = true", "PhoneEventBadge = true" })
             Assert.Contains("\n" + setting + "\n", config);
