@@ -1,6 +1,6 @@
 /*
- * Holds one reply for the latest request, using atomic operations so that Open, Offer and Take may
- * run on different threads.
+ * Holds one reply for the latest request, using a lock and atomic operations so that Open, Offer and
+ * Take may run on different threads.
  */
 using System.Threading;
 
@@ -13,6 +13,7 @@ namespace EventList.Core;
 /// </summary>
 public sealed class ReplySlot
 {
+    private readonly object _gate = new();
     private int _current;
     private string? _reply;
 
@@ -22,10 +23,14 @@ public sealed class ReplySlot
     public int Open()
     {
         // Example: after Open returns 2, Offer(1, "ok") is dropped and Take still gives null.
-        int call = Interlocked.Increment(ref _current);
-        // Clearing after the increment drops any reply that the old request left behind.
-        Interlocked.Exchange(ref _reply, null);
-        return call;
+        // The lock keeps an old answer's check and store from falling on either side of this step.
+        lock (_gate)
+        {
+            int call = Interlocked.Increment(ref _current);
+            // Clearing after the increment drops any reply that the old request left behind.
+            Interlocked.Exchange(ref _reply, null);
+            return call;
+        }
     }
 
     /// <summary>
@@ -33,8 +38,11 @@ public sealed class ReplySlot
     /// </summary>
     public void Offer(int call, string? reply)
     {
-        if (call == Volatile.Read(ref _current))
-            Interlocked.Exchange(ref _reply, reply);
+        lock (_gate)
+        {
+            if (call == Volatile.Read(ref _current))
+                Interlocked.Exchange(ref _reply, reply);
+        }
     }
 
     /// <summary>
