@@ -40,8 +40,7 @@ public sealed class Host : IAsyncDisposable
     {
         Paths.BepInExRootPath = Path.Combine(Path.GetFullPath(gameFolder), "BepInEx");
         Directory.CreateDirectory(Paths.BepInExRootPath);
-        if (isToolkitInstalled) IL2CPPChainloader.Instance.Plugins[ToolkitGuid] = new(ToolkitGuid, "Exiled's Toolkit", "0.4.0");
-        else IL2CPPChainloader.Instance.Plugins.Remove(ToolkitGuid);
+        RegisterToolkit(isToolkitInstalled);
 
         string phonePath = Path.Combine(gameFolder, "phone.json");
         PhoneFile phone = File.Exists(phonePath)
@@ -59,6 +58,13 @@ public sealed class Host : IAsyncDisposable
         BasePlugin plugin = (BasePlugin)Activator.CreateInstance(pluginType)!;
         plugin.Load();
         return new(plugin, webView);
+    }
+
+    /// <summary>Lists the companion toolkit among the loaded plugins, as the loader does when it is installed, or takes it off.</summary>
+    public static void RegisterToolkit(bool isInstalled)
+    {
+        if (isInstalled) IL2CPPChainloader.Instance.Plugins[ToolkitGuid] = new(ToolkitGuid, "Exiled's Toolkit", "0.4.0");
+        else IL2CPPChainloader.Instance.Plugins.Remove(ToolkitGuid);
     }
 
     /// <summary>Runs frames for <paramref name="seconds"/>, with the game's clock at the seconds since start.</summary>

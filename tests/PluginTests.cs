@@ -3,8 +3,8 @@
  * changed while the game runs, with and without the companion toolkit.
  */
 using BepInEx;
-using BepInEx.Unity.IL2CPP;
 using EventList.Adapters;
+using EventList.Example;
 using Xunit;
 
 // The plugin, BepInEx and the game keep their state in statics, so the tests run one at a time.
@@ -33,8 +33,7 @@ public sealed class PluginTests
 
     private static Plugin Load(bool isToolkitInstalled)
     {
-        if (isToolkitInstalled) IL2CPPChainloader.Instance.Plugins[OptionalLive.ToolkitGuid] = new(OptionalLive.ToolkitGuid, "Toolkit", "0.4.0");
-        else IL2CPPChainloader.Instance.Plugins.Remove(OptionalLive.ToolkitGuid);
+        Host.RegisterToolkit(isToolkitInstalled);
         Plugin plugin = new();
         plugin.Load();
         return plugin;
