@@ -60,7 +60,7 @@ public sealed class PageWatch
 
             // A missing reply at or after the due time is settled as 'no answer'; either way this
             // step sends nothing, so the next request goes out on a later step at the earliest.
-            return new PageTurn(PageSend.Nothing, Settle(reply ?? "no answer", now));
+            return new PageTurn(PageSend.Nothing, Settle(reply ?? PageAnswer.NoAnswer, now));
         }
 
         // Installs come before checks and ignore _nextCheckAt: a check answered 'missing' at 13 s
@@ -78,12 +78,12 @@ public sealed class PageWatch
     /// Settles the outstanding request as one that could not be sent: there is no web view
     /// to run anything in.
     /// </summary>
-    public string NotSent(double now) => Settle("no web view", now);
+    public string NotSent(double now) => Settle(PageAnswer.NoWebView, now);
 
     /// <summary>
     /// Settles the outstanding request as one that could not be sent: running it in the web view raised.
     /// </summary>
-    public string RunFailed(double now, string message) => Settle("run failed: " + message, now);
+    public string RunFailed(double now, string message) => Settle(PageAnswer.RunFailedPrefix + message, now);
 
     /// <summary>Sends a request: the next answer read belongs to it.</summary>
     private PageTurn Send(PageSend send, double now)
@@ -99,14 +99,14 @@ public sealed class PageWatch
         PageSend send = _awaiting;
         // Transient answers say nothing about the page itself, so they never change whether an
         // install is wanted.
-        bool isTransient = answer is "no web view" or "no answer" || answer.StartsWith("run failed: ", StringComparison.Ordinal);
+        bool isTransient = answer is PageAnswer.NoWebView or PageAnswer.NoAnswer || answer.StartsWith(PageAnswer.RunFailedPrefix, StringComparison.Ordinal);
         _awaiting = PageSend.Nothing;
         // Every settled request, answered or not, holds the next check back by CheckSeconds.
         _nextCheckAt = now + CheckSeconds;
 
         // An install the page really answered goes to SettleInstall; 'nopage' takes the common
         // path, where it clears the wish to install until a later check answers 'missing' again.
-        if (send is PageSend.Install && isTransient is false && answer is not "nopage")
+        if (send is PageSend.Install && isTransient is false && answer is not PageAnswer.NoPage)
             return SettleInstall(answer, now);
 
         // A transient install failure is retried after CheckSeconds rather than
@@ -114,7 +114,7 @@ public sealed class PageWatch
         if (isTransient && send is PageSend.Install)
             _nextInstallAt = now + CheckSeconds;
         else if (isTransient is false)
-            _isInstallWanted = answer is "missing";
+            _isInstallWanted = answer is PageAnswer.Missing;
 
         // The answer text itself is the key, so 'nopage' is logged once per session no matter how
         // many checks return it.
@@ -126,9 +126,9 @@ public sealed class PageWatch
     {
         // An 'unsupported: ' answer counts as settled like 'ok', so no retry follows; anything
         // else, such as 'error: ...', is retried after InstallRetrySeconds.
-        bool isSettled = answer is "ok"
-            || answer.StartsWith("ok; ", StringComparison.Ordinal)
-            || answer.StartsWith("unsupported: ", StringComparison.Ordinal);
+        bool isSettled = answer is PageAnswer.Ok
+            || answer.StartsWith(PageAnswer.OkWithNotePrefix, StringComparison.Ordinal)
+            || answer.StartsWith(PageAnswer.UnsupportedPrefix, StringComparison.Ordinal);
         // Counted for every install the page answered, failed or not, so the cap on success lines
         // also counts the failures.
         _installs++;
@@ -155,17 +155,17 @@ public sealed class PageWatch
     /// <summary>What an answer from the page means, in one line of the log.</summary>
     private static string Describe(string answer) =>
         answer switch {
-            "ok" => "the events list is held to its height",
-            "nopage" => "no CoreUI1 page in the web UI yet (main menu or loading)",
-            "missing" => "the page script is not in CoreUI1 (first visit, or the page reloaded); sending it",
-            "no web view" => "the game's web UI is not up yet",
-            "no answer" => $"the web UI did not answer within {AnswerWaitSeconds:0}s",
-            "install left no script" => "the page script ran but left nothing behind",
-            _ when answer.StartsWith("ok; ", StringComparison.Ordinal) =>
-                Describe("ok") + "; " + answer["ok; ".Length..],
-            _ when answer.StartsWith("run failed: ", StringComparison.Ordinal) =>
-                "could not run script in the web UI: " + answer["run failed: ".Length..],
-            _ when answer.StartsWith("unsupported: ", StringComparison.Ordinal) =>
+            PageAnswer.Ok => "the events list is held to its height",
+            PageAnswer.NoPage => "no CoreUI1 page in the web UI yet (main menu or loading)",
+            PageAnswer.Missing => "the page script is not in CoreUI1 (first visit, or the page reloaded); sending it",
+            PageAnswer.NoWebView => "the game's web UI is not up yet",
+            PageAnswer.NoAnswer => $"the web UI did not answer within {AnswerWaitSeconds:0}s",
+            PageAnswer.InstallLeftNothing => "the page script ran but left nothing behind",
+            _ when answer.StartsWith(PageAnswer.OkWithNotePrefix, StringComparison.Ordinal) =>
+                Describe(PageAnswer.Ok) + "; " + answer[PageAnswer.OkWithNotePrefix.Length..],
+            _ when answer.StartsWith(PageAnswer.RunFailedPrefix, StringComparison.Ordinal) =>
+                "could not run script in the web UI: " + answer[PageAnswer.RunFailedPrefix.Length..],
+            _ when answer.StartsWith(PageAnswer.UnsupportedPrefix, StringComparison.Ordinal) =>
                 "CoreUI1 is not the page this mod was written for, so the list is left as the game draws it (" + answer + ")",
             _ => "the page answered: " + answer,
         };
