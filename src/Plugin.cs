@@ -17,7 +17,7 @@ namespace EventList;
 /// Binds the settings and starts the events list and the phone badge.
 /// </summary>
 [BepInPlugin(Guid, "Event List", Version)]
-[BepInDependency("com.dev.survivallog.exiledtoolkit", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(OptionalLive.ToolkitGuid, BepInDependency.DependencyFlags.SoftDependency)]
 public sealed class Plugin : BasePlugin
 {
     /// <summary>The plugin id BepInEx was given for this mod.</summary>
@@ -30,9 +30,7 @@ public sealed class Plugin : BasePlugin
     {
         // This is only a log line; loading goes on the same way either way.
         if (!OptionalLive.IsToolkitInstalled)
-            Log.LogInfo(
-                "Exiled's Toolkit is not installed, so settings are read once at start. "
-                + "Install Toolkit 0.4.0 or newer to change settings in game without a restart.");
+            Log.LogInfo(OptionalLive.MissingNote);
 
         // Read once through Value, unlike the entries below, because turning the list on or off
         // applies only at the next start.
