@@ -29,7 +29,9 @@ public sealed class PluginTests
 
     private static string ConfigFilePath => Path.Combine(Paths.ConfigPath, "com.dev.survivallog.eventlist.cfg");
 
-    internal static string ReadLog() => File.ReadAllText(Path.Combine(Paths.BepInExRootPath, "event-list.log"));
+    private static string LogPath => Path.Combine(Paths.BepInExRootPath, "event-list.log");
+
+    internal static string ReadLog() => File.ReadAllText(LogPath);
 
     private static Plugin Load(bool isToolkitInstalled)
     {
@@ -61,7 +63,7 @@ public sealed class PluginTests
 
         Plugin plugin = Load(isToolkitInstalled: false);
 
-        Assert.Contains("started: off", Assert.Single(File.ReadAllLines(Path.Combine(Paths.BepInExRootPath, "event-list.log"))));
+        Assert.Contains("started: off", Assert.Single(File.ReadAllLines(LogPath)));
         Assert.Empty(plugin.Components);
     }
 
